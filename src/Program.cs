@@ -1,0 +1,17 @@
+using System;
+using System.Windows.Forms;
+
+namespace Q2CrNet
+{
+    //
+    //  Program
+    //
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.Run( new FormMain() );
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Q2CrNet
+{
+    //
+    //  QCrSizeType
+    //
+    public enum QCrSizeType
+    {
+        Default,
+        Normal,
+        Maximized,
+        Minimized
+    };
+}
