@@ -21,11 +21,6 @@ namespace Q2CrNet.Tests
 
         protected ProxyTest()
         {
-            Start();
-        }
-
-        protected void Start()
-        {
             m_oForm = new FormMain();
             m_oForm.Show();
         }
