@@ -533,6 +533,7 @@ namespace Q2CrNet
                 object oReportDefinition    = m_typeReportDocument.GetProperty("ReportDefinition").GetValue( m_oReport, null );
                 object oSections            = m_typeReportDefinition.GetProperty("Sections").GetValue( oReportDefinition, null );
                 int nCount                  = (int)m_typeSections.GetProperty("Count").GetValue( oSections, null );
+                bool bApplied               = true;
 
                 for( int iSection = 0; iSection < nCount; iSection++ )
                 {
@@ -552,13 +553,13 @@ namespace Q2CrNet
                             MethodInfo piOpenSubreport = m_typeReportDocument.GetMethod("OpenSubreport", new Type[]{ typeof(String) } );
                             object oSubReport = piOpenSubreport.Invoke( Convert.ChangeType(m_oReport, m_typeReportDocument), new object[]{ sSubreportName } );
 
-                            SetLogonInfoIntern( oSubReport, a_sServer, a_sUser, a_sPassword, a_oResult );
+                            bApplied &= SetLogonInfoIntern( oSubReport, a_sServer, a_sUser, a_sPassword, a_oResult );
                         }
                     }
                 }
 
-                SetLogonInfoIntern( m_oReport, a_sServer, a_sUser, a_sPassword, a_oResult );
-                a_oResult.Value = true;
+                bApplied &= SetLogonInfoIntern( m_oReport, a_sServer, a_sUser, a_sPassword, a_oResult );
+                a_oResult.Value = bApplied;
             }
             catch (Exception oError)
             {

@@ -116,6 +116,8 @@ namespace Q2CrNet.Tests
             Assert.Equal( "test-db", Value( oLogon, "Server" ) );
             Assert.Equal( "tester", Value( oLogon, "User" ) );
             Assert.Contains( "  Table Lines: server test-db, user tester", Export() );
+
+            Assert.False( IsOK( Send( "SetLogonInfo", "Server", "test-db", "User", "tester", "Password", "wrong" ) ) );
         }
 
         [Fact]

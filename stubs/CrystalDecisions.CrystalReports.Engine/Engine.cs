@@ -61,7 +61,7 @@ namespace CrystalDecisions.CrystalReports.Engine
 
                     case "Table":
                         ConnectionInfo oConnectionInfo = new ConnectionInfo { ServerName = oElement.GetAttribute("Server"), UserID = oElement.GetAttribute("User") };
-                        Database.Tables.m_lstTables.Add( new Table( oElement.GetAttribute("Name"), oConnectionInfo ) );
+                        Database.Tables.m_lstTables.Add( new Table( oElement.GetAttribute("Name"), oConnectionInfo, oElement.GetAttribute("Password") ) );
                         break;
 
                     case "Parameter":
@@ -178,18 +178,23 @@ namespace CrystalDecisions.CrystalReports.Engine
     {
         internal string m_sName;
         private ConnectionInfo m_oConnectionInfo;
+        private string m_sPassword;
 
-        internal Table( string a_sName, ConnectionInfo a_oConnectionInfo )
+        internal Table( string a_sName, ConnectionInfo a_oConnectionInfo, string a_sPassword )
         {
             m_sName = a_sName;
             m_oConnectionInfo = a_oConnectionInfo;
+            m_sPassword = a_sPassword;
         }
 
         //  A new TableLogOnInfo each time: a change counts once it is applied
         public TableLogOnInfo LogOnInfo { get { return new TableLogOnInfo { ConnectionInfo = m_oConnectionInfo }; } }
 
+        //  A table whose definition names a password refuses a logon with another one
         public void ApplyLogOnInfo( TableLogOnInfo a_oLogOnInfo )
         {
+            if( m_sPassword != "" && a_oLogOnInfo.ConnectionInfo.Password != m_sPassword )
+                throw new InvalidOperationException( "Logon failed: " + m_sName );
             m_oConnectionInfo = a_oLogOnInfo.ConnectionInfo;
         }
     }
