@@ -51,27 +51,27 @@ namespace Q2CrNet
 
             try
             {
-                Assembly assm1 = Assembly.Load("CrystalDecisions.CrystalReports.Engine, Version=12.0.2000.0, Culture=neutral, PublicKeyToken=692fbea5521e1304" );
-                Assembly assm2 = Assembly.Load("CrystalDecisions.Shared, Version=12.0.2000.0, Culture=neutral, PublicKeyToken=692fbea5521e1304" );
+                Assembly assmEngine = Assembly.Load("CrystalDecisions.CrystalReports.Engine, Version=12.0.2000.0, Culture=neutral, PublicKeyToken=692fbea5521e1304" );
+                Assembly assmShared = Assembly.Load("CrystalDecisions.Shared, Version=12.0.2000.0, Culture=neutral, PublicKeyToken=692fbea5521e1304" );
 
-                m_typeReportDocument =      assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportDocument");
-                m_typeDataDefinition =      assm1.GetType("CrystalDecisions.CrystalReports.Engine.DataDefinition");
-                m_typeDatabase =            assm1.GetType("CrystalDecisions.CrystalReports.Engine.Database");
-                m_typeTables =              assm1.GetType("CrystalDecisions.CrystalReports.Engine.Tables");
-                m_typeTable =               assm1.GetType("CrystalDecisions.CrystalReports.Engine.Table");
-                m_typeTableLogOnInfo =      assm2.GetType("CrystalDecisions.Shared.TableLogOnInfo");
-                m_typeConnectionInfo =      assm2.GetType("CrystalDecisions.Shared.ConnectionInfo");
-                m_typeParameterFields =     assm2.GetType("CrystalDecisions.Shared.ParameterFields");
-                m_typeParameterField =      assm2.GetType("CrystalDecisions.Shared.ParameterField");
-                m_typeParameterValueKind =  assm2.GetType("CrystalDecisions.Shared.ParameterValueKind");
-                m_typeExportFormatType =    assm2.GetType("CrystalDecisions.Shared.ExportFormatType");
-                m_typeSections =            assm1.GetType("CrystalDecisions.CrystalReports.Engine.Sections");
-                m_typeSection =             assm1.GetType("CrystalDecisions.CrystalReports.Engine.Section");
-                m_typeReportDefinition =    assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportDefinition");
-                m_typeReportObjects =       assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportObjects");
-                m_typeReportObject =        assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportObject");
-                m_typeReportObjectKind =    assm2.GetType("CrystalDecisions.Shared.ReportObjectKind");
-                m_typeSubreportObject =     assm1.GetType("CrystalDecisions.CrystalReports.Engine.SubreportObject");
+                m_typeReportDocument =      assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportDocument");
+                m_typeDataDefinition =      assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.DataDefinition");
+                m_typeDatabase =            assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Database");
+                m_typeTables =              assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Tables");
+                m_typeTable =               assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Table");
+                m_typeTableLogOnInfo =      assmShared.GetType("CrystalDecisions.Shared.TableLogOnInfo");
+                m_typeConnectionInfo =      assmShared.GetType("CrystalDecisions.Shared.ConnectionInfo");
+                m_typeParameterFields =     assmShared.GetType("CrystalDecisions.Shared.ParameterFields");
+                m_typeParameterField =      assmShared.GetType("CrystalDecisions.Shared.ParameterField");
+                m_typeParameterValueKind =  assmShared.GetType("CrystalDecisions.Shared.ParameterValueKind");
+                m_typeExportFormatType =    assmShared.GetType("CrystalDecisions.Shared.ExportFormatType");
+                m_typeSections =            assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Sections");
+                m_typeSection =             assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Section");
+                m_typeReportDefinition =    assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportDefinition");
+                m_typeReportObjects =       assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportObjects");
+                m_typeReportObject =        assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportObject");
+                m_typeReportObjectKind =    assmShared.GetType("CrystalDecisions.Shared.ReportObjectKind");
+                m_typeSubreportObject =     assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.SubreportObject");
             }
             catch( Exception )
             {
@@ -91,27 +91,27 @@ namespace Q2CrNet
 
             try
             {
-                Assembly assm1 = Assembly.Load("CrystalDecisions.CrystalReports.Engine,Version=11.5.3300.0,Culture=neutral,PublicKeyToken=692fbea5521e1304" );
-                Assembly assm2 = Assembly.Load("CrystalDecisions.Shared,Version=11.5.3300.0,Culture=neutral,PublicKeyToken=692fbea5521e1304" );
+                Assembly assmEngine = Assembly.Load("CrystalDecisions.CrystalReports.Engine,Version=11.5.3300.0,Culture=neutral,PublicKeyToken=692fbea5521e1304" );
+                Assembly assmShared = Assembly.Load("CrystalDecisions.Shared,Version=11.5.3300.0,Culture=neutral,PublicKeyToken=692fbea5521e1304" );
 
-                m_typeReportDocument =      assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportDocument");
-                m_typeDataDefinition =      assm1.GetType("CrystalDecisions.CrystalReports.Engine.DataDefinition");
-                m_typeDatabase =            assm1.GetType("CrystalDecisions.CrystalReports.Engine.Database");
-                m_typeTables =              assm1.GetType("CrystalDecisions.CrystalReports.Engine.Tables");
-                m_typeTable =               assm1.GetType("CrystalDecisions.CrystalReports.Engine.Table");
-                m_typeTableLogOnInfo =      assm2.GetType("CrystalDecisions.Shared.TableLogOnInfo");
-                m_typeConnectionInfo =      assm2.GetType("CrystalDecisions.Shared.ConnectionInfo");
-                m_typeParameterFields =     assm2.GetType("CrystalDecisions.Shared.ParameterFields");
-                m_typeParameterField =      assm2.GetType("CrystalDecisions.Shared.ParameterField");
-                m_typeParameterValueKind =  assm2.GetType("CrystalDecisions.Shared.ParameterValueKind");
-                m_typeExportFormatType =    assm2.GetType("CrystalDecisions.Shared.ExportFormatType");
-                m_typeSections =            assm1.GetType("CrystalDecisions.CrystalReports.Engine.Sections");
-                m_typeSection =             assm1.GetType("CrystalDecisions.CrystalReports.Engine.Section");
-                m_typeReportDefinition =    assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportDefinition");
-                m_typeReportObjects =       assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportObjects");
-                m_typeReportObject =        assm1.GetType("CrystalDecisions.CrystalReports.Engine.ReportObject");
-                m_typeReportObjectKind =    assm2.GetType("CrystalDecisions.Shared.ReportObjectKind");
-                m_typeSubreportObject =     assm1.GetType("CrystalDecisions.CrystalReports.Engine.SubreportObject");
+                m_typeReportDocument =      assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportDocument");
+                m_typeDataDefinition =      assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.DataDefinition");
+                m_typeDatabase =            assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Database");
+                m_typeTables =              assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Tables");
+                m_typeTable =               assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Table");
+                m_typeTableLogOnInfo =      assmShared.GetType("CrystalDecisions.Shared.TableLogOnInfo");
+                m_typeConnectionInfo =      assmShared.GetType("CrystalDecisions.Shared.ConnectionInfo");
+                m_typeParameterFields =     assmShared.GetType("CrystalDecisions.Shared.ParameterFields");
+                m_typeParameterField =      assmShared.GetType("CrystalDecisions.Shared.ParameterField");
+                m_typeParameterValueKind =  assmShared.GetType("CrystalDecisions.Shared.ParameterValueKind");
+                m_typeExportFormatType =    assmShared.GetType("CrystalDecisions.Shared.ExportFormatType");
+                m_typeSections =            assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Sections");
+                m_typeSection =             assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.Section");
+                m_typeReportDefinition =    assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportDefinition");
+                m_typeReportObjects =       assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportObjects");
+                m_typeReportObject =        assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.ReportObject");
+                m_typeReportObjectKind =    assmShared.GetType("CrystalDecisions.Shared.ReportObjectKind");
+                m_typeSubreportObject =     assmEngine.GetType("CrystalDecisions.CrystalReports.Engine.SubreportObject");
             }
             catch( Exception )
             {
@@ -260,13 +260,13 @@ namespace Q2CrNet
         {
             try
             {
-                bool bCR12 = GetCR12Types();
-                if( bCR12 != true )
+                bool bVersionFound = GetCR12Types();
+                if( bVersionFound != true )
                 {
-                    bCR12 = GetCR11R2Types();
+                    bVersionFound = GetCR11R2Types();
                 }
 
-                if( bCR12 != true )
+                if( bVersionFound != true )
                 {
                     throw new ArgumentNullException( "Crystal Reports .NET detected version not found");
                 }
@@ -539,9 +539,9 @@ namespace Q2CrNet
                 {
                     object oSection         = m_typeSections.GetProperty("Item", new Type[]{ typeof(int) }).GetValue( oSections, new object[]{ iSection } );
                     object oReportObjects   = m_typeSection.GetProperty("ReportObjects").GetValue( oSection, null );
-                    int nCount2             = (int)m_typeReportObjects.GetProperty("Count").GetValue( oReportObjects, null );
+                    int nObjectCount        = (int)m_typeReportObjects.GetProperty("Count").GetValue( oReportObjects, null );
 
-                    for( int iObject = 0; iObject < nCount2; iObject++ )
+                    for( int iObject = 0; iObject < nObjectCount; iObject++ )
                     {
                         object oReportObject    = m_typeReportObjects.GetProperty("Item", new Type[]{ typeof(int) }).GetValue( oReportObjects, new object[]{ iObject } );
                         object oReportKind      = m_typeReportObject.GetProperty("Kind").GetValue( oReportObject, null );
@@ -550,8 +550,8 @@ namespace Q2CrNet
                         if( sReportObjectKind == "SubreportObject" )
                         {
                             String sSubreportName = (String)m_typeSubreportObject.GetProperty("SubreportName").GetValue( oReportObject, null );
-                            MethodInfo piOpenSubreport = m_typeReportDocument.GetMethod("OpenSubreport", new Type[]{ typeof(String) } );
-                            object oSubReport = piOpenSubreport.Invoke( Convert.ChangeType(m_oReport, m_typeReportDocument), new object[]{ sSubreportName } );
+                            MethodInfo miOpenSubreport = m_typeReportDocument.GetMethod("OpenSubreport", new Type[]{ typeof(String) } );
+                            object oSubReport = miOpenSubreport.Invoke( Convert.ChangeType(m_oReport, m_typeReportDocument), new object[]{ sSubreportName } );
 
                             bApplied &= SetLogonInfoIntern( oSubReport, a_sServer, a_sUser, a_sPassword, a_oResult );
                         }
@@ -593,8 +593,8 @@ namespace Q2CrNet
                     object oTable       = m_typeTables.GetProperty("Item", new Type[]{ typeof(int) } ).GetValue( oTables, new object[]{ iTable } );
                     object oLogOnInfo   = m_typeTable.GetProperty("LogOnInfo").GetValue( oTable, null );
                     m_typeTableLogOnInfo.GetProperty("ConnectionInfo").SetValue( oLogOnInfo, oConnectionInfoTemp, null );
-                    MethodInfo cmiApplyLogOnInfo = m_typeTable.GetMethod( "ApplyLogOnInfo" );
-                    cmiApplyLogOnInfo.Invoke( oTable, new object[] {oLogOnInfo} );
+                    MethodInfo miApplyLogOnInfo = m_typeTable.GetMethod( "ApplyLogOnInfo" );
+                    miApplyLogOnInfo.Invoke( oTable, new object[] {oLogOnInfo} );
                 }
 
                 a_oResult.Value = true;
