@@ -259,13 +259,13 @@ namespace Q2CrNet
 
             PropertyInfo oProp = oType.GetProperty("ActiveViewIndex");
             oProp.SetValue(
-                Convert.ChangeType(crViewer, oType), -1, null);
+                crViewer, -1, null);
             oProp = oType.GetProperty("BorderStyle");
             oProp.SetValue(
-                Convert.ChangeType(crViewer, oType), BorderStyle.FixedSingle, null);
+                crViewer, BorderStyle.FixedSingle, null);
             oProp = oType.GetProperty("ReportSource");
             oProp.SetValue(
-                Convert.ChangeType(crViewer, oType), a_oReportDocument, null);
+                crViewer, a_oReportDocument, null);
 
             crViewer.Dock = System.Windows.Forms.DockStyle.Fill;
             crViewer.Location = new System.Drawing.Point(0, 0);
@@ -369,8 +369,7 @@ namespace Q2CrNet
 
         public String GetParameterString(String a_sName)
         {
-            String sRet = "";
-            sRet = (String)m_hashParameters[a_sName];
+            String sRet = (String)m_hashParameters[a_sName];
             if (sRet == null)
                 throw new Exception(String.Format("Cannot find parameter: {0}", a_sName));
             return sRet;

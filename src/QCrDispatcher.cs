@@ -500,7 +500,6 @@ namespace Q2CrNet
             {
                 object oDatabase        = m_typeReportDocument.GetProperty("Database").GetValue( m_oReport, null );
                 object oTables          = m_typeDatabase.GetProperty("Tables").GetValue( oDatabase, null );
-                int nCount              = (int)m_typeTables.GetProperty("Count").GetValue( oTables, null );
                 object oTable           = m_typeTables.GetProperty("Item", new Type[]{ typeof(int) } ).GetValue( oTables, new object[]{ 0 } );
                 object oLogOnInfo       = m_typeTable.GetProperty("LogOnInfo").GetValue( oTable, null );
                 object oConnectionInfo  = m_typeTableLogOnInfo.GetProperty("ConnectionInfo").GetValue( oLogOnInfo, null );
@@ -551,7 +550,7 @@ namespace Q2CrNet
                         {
                             String sSubreportName = (String)m_typeSubreportObject.GetProperty("SubreportName").GetValue( oReportObject, null );
                             MethodInfo miOpenSubreport = m_typeReportDocument.GetMethod("OpenSubreport", new Type[]{ typeof(String) } );
-                            object oSubReport = miOpenSubreport.Invoke( Convert.ChangeType(m_oReport, m_typeReportDocument), new object[]{ sSubreportName } );
+                            object oSubReport = miOpenSubreport.Invoke( m_oReport, new object[]{ sSubreportName } );
 
                             bApplied &= SetLogonInfoIntern( oSubReport, a_sServer, a_sUser, a_sPassword, a_oResult );
                         }
@@ -755,8 +754,7 @@ namespace Q2CrNet
         //
         static public DateTime ParseDate( string a_sText )
         {
-            DateTime oDateTime = DateTime.ParseExact( a_sText, "yyyy-MM-dd", null );
-            return oDateTime;
+            return DateTime.ParseExact( a_sText, "yyyy-MM-dd", null );
         }
 
 
@@ -765,8 +763,7 @@ namespace Q2CrNet
         //
         static public DateTime ParseTime( string a_sText )
         {
-            DateTime oDateTime = DateTime.ParseExact( "0001-01-01T" + a_sText, "yyyy-MM-ddTHH:mm:ss", null );
-            return oDateTime;
+            return DateTime.ParseExact( "0001-01-01T" + a_sText, "yyyy-MM-ddTHH:mm:ss", null );
         }
 
 
@@ -775,8 +772,7 @@ namespace Q2CrNet
         //
         static public DateTime ParseDateTime( string a_sText )
         {
-            DateTime oDateTime = DateTime.ParseExact( a_sText, "yyyy-MM-ddTHH:mm:ss", null );
-            return oDateTime;
+            return DateTime.ParseExact( a_sText, "yyyy-MM-ddTHH:mm:ss", null );
         }
    }
 }

@@ -64,10 +64,7 @@ namespace Q2CrNet
 
         public void SetNamedValue( string a_sName, int a_nValue )
         {
-            string sValue;
-            sValue = string.Format("{0}", a_nValue);
-
-            m_hashValues[a_sName] = sValue;
+            m_hashValues[a_sName] = string.Format("{0}", a_nValue);
         }
 
         //
@@ -75,9 +72,8 @@ namespace Q2CrNet
         //
         public string GetXml()
         {
-            string sReturn = S_XML_EMPTYRESULT;
             XmlDocument oXmlDocument = new XmlDocument();
-            oXmlDocument.LoadXml( sReturn );
+            oXmlDocument.LoadXml( S_XML_EMPTYRESULT );
 
             XmlNode oResult = oXmlDocument.DocumentElement;
 
@@ -129,7 +125,7 @@ namespace Q2CrNet
             }
 
 
-            // Retun the result
+            // Return the result
             StringWriter oStringWriter = new StringWriter();
             XmlTextWriter oXmlWriter = new XmlTextWriter( oStringWriter );
             oXmlDocument.WriteTo( oXmlWriter );
